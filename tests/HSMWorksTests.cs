@@ -62,17 +62,4 @@ namespace Tornevan.Tests
             Assert.False(hsm.SelectItem(doc, 99));
         }
     }
-
-    internal static class Data
-    {
-        /// <summary>Writes text to a new file in a fresh temporary folder and returns its path.</summary>
-        public static string Temp(string name, string text)
-        {
-            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(dir);
-            string path = Path.Combine(dir, name);
-            File.WriteAllText(path, text);
-            return path;
-        }
-    }
 }

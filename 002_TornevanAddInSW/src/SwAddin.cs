@@ -360,13 +360,13 @@ namespace Tornevan.AddIn.SW
                     int[] TextDisplayStyles = new int[3];
 
                     cmdIDs[0] = cmdGroup.get_CommandID(cmdIndex0);
-                    TextDisplayStyles[0] = (int)swCommandTabButtonTextDisplayStyle_e.swCommandTabButton_TextBelow;
+                    TextDisplayStyles[0] = (int)swCommandTabButtonTextDisplay_e.swCommandTabButton_TextBelow;
 
                     cmdIDs[1] = cmdGroup.get_CommandID(cmdIndex1);
-                    TextDisplayStyles[1] = (int)swCommandTabButtonTextDisplayStyle_e.swCommandTabButton_TextBelow;
+                    TextDisplayStyles[1] = (int)swCommandTabButtonTextDisplay_e.swCommandTabButton_TextBelow;
 
                     cmdIDs[2] = cmdGroup.get_CommandID(cmdIndex2);
-                    TextDisplayStyles[2] = (int)swCommandTabButtonTextDisplayStyle_e.swCommandTabButton_TextBelow;
+                    TextDisplayStyles[2] = (int)swCommandTabButtonTextDisplay_e.swCommandTabButton_TextBelow;
 
                     bResult = cmdBox.AddCommands(cmdIDs, TextDisplayStyles);
                 }
