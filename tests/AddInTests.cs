@@ -35,6 +35,7 @@ namespace Tornevan.Tests
 
                 byte[] feed = Pixel(shown, 200, 99.5);
                 Assert.True(feed[2] > 200 && feed[0] < 60, string.Join(",", feed));
+                Assert.Equal(feed, Pixel(shown, 200, 105.5));
                 Assert.Equal(Pixel(shown, 200, 200), Pixel(hidden, 200, 99.5));
                 Assert.True(hidden.Distinct().Count() <= 2);
             });
@@ -106,6 +107,34 @@ namespace Tornevan.Tests
                 assembly.SetJobWCS("NEW-WCS", 1);
 
                 Assert.Equal(new[] { "new-wcs" }, assembly.GetHSMParameters(1, new[] { "wcs" }));
+            });
+        }
+
+        [Fact]
+        public void RemoveCommandMgrGoesThroughWithoutAddCommandMgr()
+        {
+            Ui.Run(() =>
+            {
+                Session session = new Session();
+                // The group a run that called AddCommandMgr left in the command manager.
+                int errors = 0;
+                session.App.CommandManager.CreateCommandGroup2(SwAddin.mainCmdGroupID, "Tornevan", "", "", -1, true, ref errors);
+                session.AddIn.RemoveCommandMgr();
+
+                Assert.DoesNotContain(session.App.CommandManager.Groups, g => g.UserId == SwAddin.mainCmdGroupID);
+            });
+        }
+
+        [Fact]
+        public void OlderMenusSettingItemOpensTheSettingDialog()
+        {
+            Ui.Run(() =>
+            {
+                Session session = new Session();
+                session.AddIn.AddCommandMgr();
+                CommandGroup group = session.App.CommandManager.Groups.Single(g => g.UserId == SwAddin.mainCmdGroupID);
+
+                Assert.Equal(new[] { "Setting" }, Ui.Answering(() => session.App.Invoke(group.Items[0].Callback), Ui.Click("Cancel")));
             });
         }
 

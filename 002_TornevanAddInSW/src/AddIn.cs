@@ -85,7 +85,7 @@ namespace Tornevan.AddIn.SW
         /// The width stays in effect for all later line drawing until it is changed again.
         /// </summary>
         [DllImport("opengl32", EntryPoint = "glLineWidth")]
-        public static extern void glLineWidth(double w);
+        public static extern void glLineWidth(float w);
 
         [DllImport("opengl32.dll", EntryPoint = "glDisable")]
         public static extern void glDisable(uint cap);

@@ -322,7 +322,7 @@ namespace Tornevan.AddIn.SW
 
             // Each item's user ID is one of the mainItemID constants, the same values listed in
             // registryIDs.
-            cmdIndex0 = cmdGroup.AddCommandItem2("Setting", -1, "Set the start point of path", "Setting", mainItemID1, "SettingStartPt", "", mainItemID1, menuToolbarOption);
+            cmdIndex0 = cmdGroup.AddCommandItem2("Setting", -1, "Set the start point of path", "Setting", mainItemID1, "OpenSetting", "", mainItemID1, menuToolbarOption);
             cmdIndex1 = cmdGroup.AddCommandItem2("Import", -1, "Import text file to generate the toolpath", "Import", mainItemID2, "ImportToolPath", "", mainItemID2, menuToolbarOption);
             cmdIndex2 = cmdGroup.AddCommandItem2("Show Paths", -1, "Show the toolpath", "Show", mainItemID2, "ShowToolPath", "", mainItemID3, menuToolbarOption);
 
@@ -379,7 +379,7 @@ namespace Tornevan.AddIn.SW
         // Add the public functions to AddCommandMgr function
         public void RemoveCommandMgr()
         {
-            iBmp.Dispose();
+            iBmp?.Dispose();
 
             iCmdMgr.RemoveCommandGroup(mainCmdGroupID);
         }
