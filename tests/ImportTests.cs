@@ -20,7 +20,7 @@ namespace Tornevan.Tests
             {
                 Session session = new Session();
                 session.AddIn.axis_type = axis;
-                dialogs = Ui.Answering(session.AddIn.ImportToolPath, Ui.OpenFile(program), Ui.Click("OK"), Ui.Click("OK"));
+                dialogs = session.Click(new[] { "Tornevan", "Import" }, Ui.OpenFile(program), Ui.Click("OK"), Ui.Click("OK"));
             });
             converted = File.ReadAllLines(Path.ChangeExtension(program, null) + "_converted.txt");
             return dialogs;

@@ -8,6 +8,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using SolidWorks.Interop.sldworks;
+using SldWorksHost;
 using Tornevan.AddIn.SW;
 
 namespace Tornevan.Tests
@@ -50,19 +51,25 @@ namespace Tornevan.Tests
         public static List<string> Answering(Action body, params Action<Form>[] answers)
         {
             List<string> seen = new List<string>();
+            // A dialog whose answer runs; the answer is posted, so that a dialog it opens in turn
+            // is answered by a later tick.
+            HashSet<Form> answering = new HashSet<Form>();
             using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 })
             {
                 timer.Tick += (s, e) =>
                 {
                     Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-                    if (dialog == null)
+                    if (dialog == null || answering.Contains(dialog))
                         return;
                     FieldInfo text = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                     seen.Add(text == null ? dialog.Text : (string)text.GetValue(dialog));
-                    if (seen.Count <= answers.Length)
-                        answers[seen.Count - 1](dialog);
-                    else
-                        dialog.Close();
+                    Action<Form> answer = seen.Count <= answers.Length ? answers[seen.Count - 1] : f => f.Close();
+                    answering.Add(dialog);
+                    dialog.BeginInvoke((Action)(() =>
+                    {
+                        answer(dialog);
+                        answering.Remove(dialog);
+                    }));
                 };
                 timer.Start();
                 body();
@@ -86,6 +93,13 @@ namespace Tornevan.Tests
             };
         }
 
+        /// <summary>Moves the caret or the selection as the keyboard does: the selection, then the key's release.</summary>
+        public static void Caret(TextBox box, int start, int length)
+        {
+            box.Select(start, length);
+            typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Down) });
+        }
+
         public static IEnumerable<T> Find<T>(Control parent) where T : Control
         {
             foreach (Control child in parent.Controls)
@@ -99,21 +113,41 @@ namespace Tornevan.Tests
     }
 
     /// <summary>
-    /// The add-in loaded into the SOLIDWORKS stand-in as SOLIDWORKS loads it, the licence dialog
-    /// cancelled, with a copy of the sample assembly open. Made on the UI thread.
+    /// The stand-in SOLIDWORKS program started with a copy of the sample assembly, the licence
+    /// dialog cancelled. Made on the UI thread.
     /// </summary>
     internal class Session
     {
-        public readonly SldWorks App = new SldWorks();
-        public readonly SwAddin AddIn = new SwAddin();
-        public readonly SldAssembly Doc;
+        public MainWindow Window;
 
         public Session()
         {
             // The trial's count of made paths lasts a SOLIDWORKS run; each session is a new run.
             Tornevan.AddIn.HSMWorks.generated_path_count = 0;
-            Ui.Answering(() => AddIn.ConnectToSW(App, 1), Ui.Click("Cancel"));
-            Doc = App.OpenDoc(Data.Copy("sample.sldasm"));
+            Ui.Answering(() => Window = new MainWindow(Data.Copy("sample.sldasm")), Ui.Click("Cancel"));
+        }
+
+        public SldWorks App { get { return Window.App; } }
+        public SwAddin AddIn { get { return Window.AddIn; } }
+        public SldAssembly Doc { get { return (SldAssembly)App.ActiveDoc; } }
+
+        /// <summary>The menu item at the path of titles, as "Tornevan", "Show Options", "Show Vector".</summary>
+        public ToolStripMenuItem Item(params string[] path)
+        {
+            ToolStripItemCollection items = Window.MenuBar.Items;
+            ToolStripMenuItem item = null;
+            foreach (string title in path)
+            {
+                item = items.OfType<ToolStripMenuItem>().Single(i => i.Text == title);
+                items = item.DropDownItems;
+            }
+            return item;
+        }
+
+        /// <summary>Clicks the menu item, answering the dialogs it opens; returns their texts.</summary>
+        public List<string> Click(string[] path, params Action<Form>[] answers)
+        {
+            return Ui.Answering(Item(path).PerformClick, answers);
         }
     }
 

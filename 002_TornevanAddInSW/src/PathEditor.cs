@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Tornevan.AddIn.SW
@@ -65,12 +66,17 @@ namespace Tornevan.AddIn.SW
         /// </summary>
         private void OnCaretMoved(object sender, EventArgs e)
         {
-            int first = tbCode.GetLineFromCharIndex(tbCode.SelectionStart) + 1;
-            int last = tbCode.GetLineFromCharIndex(tbCode.SelectionStart + Math.Max(tbCode.SelectionLength - 1, 0)) + 1;
+            int first = LineOf(tbCode.SelectionStart);
+            int last = LineOf(tbCode.SelectionStart + Math.Max(tbCode.SelectedText.Length - 1, 0));
             OpenGlDocumentHandler.active_line_num = first == last ? first : -1;
             OpenGlDocumentHandler.active_first_line = first == last ? -1 : first;
             OpenGlDocumentHandler.active_last_line = first == last ? -1 : last;
             Redraw();
+        }
+
+        private int LineOf(int charIndex)
+        {
+            return tbCode.Text.Substring(0, charIndex).Count(c => c == '\n') + 1;
         }
 
         private void OnClosed(object sender, FormClosedEventArgs e)
