@@ -69,6 +69,9 @@ namespace Tornevan.Tests
                     {
                         answer(dialog);
                         answering.Remove(dialog);
+                        // Mono's finalizer of an owned form lays its owner out, which fails once
+                        // the owner's font is finalized: an answered dialog keeps no owner.
+                        dialog.Owner = null;
                     }));
                 };
                 timer.Start();
@@ -166,7 +169,7 @@ namespace Tornevan.Tests
         /// <summary>A copy of a sample file of tests/data, with extra lines appended.</summary>
         public static string Copy(string sample, params string[] extraLines)
         {
-            string text = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", sample));
+            string text = File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(Data).Assembly.Location), "data", sample));
             return Temp(sample, text + string.Concat(extraLines.Select(l => l + "\n")));
         }
     }

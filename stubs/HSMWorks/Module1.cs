@@ -53,7 +53,7 @@ namespace Tornevan.AddIn
         /// <summary>Move-code lines that move the tool: rapids, feeds, arcs and 5-axis moves.</summary>
         private static readonly string[] moveCodes = { "E00", "E01", "E21", "E22", "E23", "E31", "E32", "E33", "E50", "E51", "E98", "E99" };
 
-        public static string LogFile = Path.Combine(Path.GetTempPath(), "HSMWorks_API.log");
+        private static readonly string LogFile = Path.Combine(Path.GetTempPath(), "HSMWorks_API.log");
 
         private static CamDocument Document(IUnknown* document, string arguments = "", [CallerMemberName] string call = "")
         {
