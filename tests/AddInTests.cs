@@ -41,6 +41,26 @@ namespace Tornevan.Tests
             });
         }
 
+        [Theory]
+        [InlineData("E21\tX200\tY100\tZ0\tI200\tJ200\tK0\tF+100")]
+        [InlineData("E31\tX100\tY200\tZ0\tI200\tJ200\tK0\tF+100")]
+        public void ArcIsDrawnTheWholeWayRoundInItsDirection(string arc)
+        {
+            Ui.Run(() =>
+            {
+                Session session = new Session();
+                OpenGlDocumentHandler.isActivePathEditor = false;
+                OpenGlDocumentHandler.ReadToolPath(8, Data.Temp("arc.txt", "E00\tX100\tY200\tZ0\n" + arc));
+                OpenGlDocumentHandler.active_objectIds = new List<int> { 8 };
+                OpenGlDocumentHandler.isPathShow = true;
+                byte[] shown = ((ModelView)session.Doc.ActiveView).Render(400, 400);
+                OpenGlDocumentHandler.isPathShow = false;
+
+                byte[] farSide = Pixel(shown, 300, 200);
+                Assert.True(farSide[2] > 200 && farSide[0] < 60, string.Join(",", farSide));
+            });
+        }
+
         [Fact]
         public void HsmOperationsOfTheAddInAreKeptInTheDocument()
         {

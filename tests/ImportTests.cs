@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Media.Media3D;
 using Tornevan.AddIn.SW;
 using Xunit;
@@ -42,7 +44,7 @@ namespace Tornevan.Tests
 
         [Theory]
         [InlineData("sample.h", "3D", "7 TOOL CALL 2 Z S2000|8 L X+1 FMAX", "Found more than 1 tool number", iTNCArc)]
-        [InlineData("sample.h", "5D", "", "Arc in 5D continuous milling", "E51\tX+100\tY+100\tZ-1\tF+200\tU+0\tV+0\tW+1\tF+200")]
+        [InlineData("sample.h", "5D", "", "Arc in 5D continuous milling", "E51\tX+100\tY+100\tZ-1\tU+0\tV+0\tW+1\tF+200")]
         [InlineData("sample.h", "3D", "7 M128|8 L X+1 FMAX", "5D continuous milling in 3D import", iTNCArc)]
         [InlineData("sample.nc", "3D", "N7 T2 M06|N8 G00 X1", "Found more than 1 tool number", FanucArc)]
         [InlineData("sample.nc", "5D", "", "Arc in 5D continuous milling", "E51\tX200\tY100\tZ-1\tU+0\tV+0\tW+1\tF+200")]
@@ -54,6 +56,64 @@ namespace Tornevan.Tests
 
             Assert.Equal(message, dialogs[1]);
             Assert.Equal(lastLine, converted.Last());
+        }
+
+        [Fact]
+        public void ProgramThatFailsToConvertMakesNoToolpath()
+        {
+            string[] converted;
+            List<string> dialogs = Import(Data.Copy("sample.pof", "", "N10 oL[ x[/250]"), "3D", out converted);
+
+            Assert.Equal(new[] { "Browse ToolPath Files" }, dialogs);
+        }
+
+        [Fact]
+        public void ProgramInAFolderNamedLikeItsExtensionImportsAgain()
+        {
+            string folder = Path.Combine(Path.GetDirectoryName(Data.Copy("sample.nc")), "job.nc");
+            Directory.CreateDirectory(folder);
+            string program = Path.Combine(folder, "sample.nc");
+            File.Move(Path.Combine(folder, "..", "sample.nc"), program);
+            string[] converted;
+
+            Assert.Equal("Succeeded to generated the toolpath", Import(program, "3D", out converted).Last());
+            Assert.Equal("Succeeded to generated the toolpath", Import(program, "3D", out converted).Last());
+        }
+
+        [Fact]
+        public void HelixWithANegativeAngleEndsAtItsZ()
+        {
+            string[] converted;
+            Import(Data.Temp("helix.h", "1 TOOL CALL 1 Z S1000\n2 L X+10 Y+0 Z+0 F100\n3 CC X+0 Y+0\n4 CP IPA-360 Z-10 DR- F100\n"), "3D", out converted);
+
+            Assert.Equal(new[] { "Z-5", "Z-10" }, converted.Skip(4).Select(l => l.Split('\t')[3]));
+        }
+
+        [Fact]
+        public void DotCultureReadsTheDecimalsOfProgramsAndSetting()
+        {
+            string program = Data.Temp("arc.h", "1 TOOL CALL 1 Z S1000\n2 L X+10 Y+0 Z-1.5 F100\n3 CC X+0 Y+0\n4 C X+0 Y+10 DR+\n");
+            string converted = Path.ChangeExtension(program, null) + "_converted.txt";
+            Ui.Run(() =>
+            {
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+                try
+                {
+                    Session session = new Session();
+                    session.AddIn.axis_type = "3D";
+                    session.Click(new[] { "Tornevan", "Import" }, Ui.OpenFile(program), Ui.Click("OK"));
+                    session.Click(new[] { "Tornevan", "Setting" }, Ui.Click("OK"), Ui.Click("OK"));
+
+                    Assert.Equal("E31\tX+0\tY+10\tZ-1.5\tI0\tJ0\tK-1.5\tF+100", File.ReadLines(converted).Last());
+                    Assert.Equal(-0.0015, OpenGlDocumentHandler.ReadToolPath(converted).Last().last.Z, 9);
+                    Assert.Equal(0.005, OpenGlDocumentHandler.precision);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
+            });
         }
 
         [Fact]

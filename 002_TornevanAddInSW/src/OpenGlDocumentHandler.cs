@@ -3,6 +3,7 @@ using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Windows.Media.Media3D;
 
@@ -97,7 +98,7 @@ namespace Tornevan.AddIn.SW
                 // later move starts where the previous one ended.
                 Point3D curPt = new Point3D(0.0270, 0.0270, 0.2790);
                 char[] charSeparators = new char[] { ' ', '\t' };
-                StreamReader reader = new StreamReader(fileName);
+                using StreamReader reader = new StreamReader(fileName);
                 string line = reader.ReadLine();
                 int line_num = 1;
                 while (line != null)
@@ -120,11 +121,11 @@ namespace Tornevan.AddIn.SW
                         foreach (string s in values)
                         {
                             if (s.Contains("X"))
-                                curPt.X = Convert.ToDouble(s.Replace("X", "").Replace(".", ",")) / 1000;
+                                curPt.X = Convert.ToDouble(s.Replace("X", "").Replace(",", "."), CultureInfo.InvariantCulture) / 1000;
                             else if (s.Contains("Y"))
-                                curPt.Y = Convert.ToDouble(s.Replace("Y", "").Replace(".", ",")) / 1000;
+                                curPt.Y = Convert.ToDouble(s.Replace("Y", "").Replace(",", "."), CultureInfo.InvariantCulture) / 1000;
                             else if (s.Contains("Z"))
-                                curPt.Z = Convert.ToDouble(s.Replace("Z", "").Replace(".", ",")) / 1000;
+                                curPt.Z = Convert.ToDouble(s.Replace("Z", "").Replace(",", "."), CultureInfo.InvariantCulture) / 1000;
                         }
                         curve.last = curPt;
                         Curves.Add(curve);
@@ -142,17 +143,17 @@ namespace Tornevan.AddIn.SW
                         foreach (string s in values)
                         {
                             if (s.Contains("X"))
-                                curPt.X = Convert.ToDouble(s.Replace("X", "").Replace(".", ",")) / 1000;
+                                curPt.X = Convert.ToDouble(s.Replace("X", "").Replace(",", "."), CultureInfo.InvariantCulture) / 1000;
                             else if (s.Contains("Y"))
-                                curPt.Y = Convert.ToDouble(s.Replace("Y", "").Replace(".", ",")) / 1000;
+                                curPt.Y = Convert.ToDouble(s.Replace("Y", "").Replace(",", "."), CultureInfo.InvariantCulture) / 1000;
                             else if (s.Contains("Z"))
-                                curPt.Z = Convert.ToDouble(s.Replace("Z", "").Replace(".", ",")) / 1000;
+                                curPt.Z = Convert.ToDouble(s.Replace("Z", "").Replace(",", "."), CultureInfo.InvariantCulture) / 1000;
                             else if (s.Contains("I"))
-                                center.X = Convert.ToDouble(s.Replace("I", "").Replace(".", ",")) / 1000;
+                                center.X = Convert.ToDouble(s.Replace("I", "").Replace(",", "."), CultureInfo.InvariantCulture) / 1000;
                             else if (s.Contains("J"))
-                                center.Y = Convert.ToDouble(s.Replace("J", "").Replace(".", ",")) / 1000;
+                                center.Y = Convert.ToDouble(s.Replace("J", "").Replace(",", "."), CultureInfo.InvariantCulture) / 1000;
                             else if (s.Contains("K"))
-                                center.Z = Convert.ToDouble(s.Replace("K", "").Replace(".", ",")) / 1000;
+                                center.Z = Convert.ToDouble(s.Replace("K", "").Replace(",", "."), CultureInfo.InvariantCulture) / 1000;
                         }
                         curve.last = curPt;
                         curve.center = center;
@@ -171,17 +172,17 @@ namespace Tornevan.AddIn.SW
                         foreach (string s in values)
                         {
                             if (s.Contains("X"))
-                                curPt.X = Convert.ToDouble(s.Replace("X", "").Replace(".", ",")) / 1000;
+                                curPt.X = Convert.ToDouble(s.Replace("X", "").Replace(",", "."), CultureInfo.InvariantCulture) / 1000;
                             else if (s.Contains("Y"))
-                                curPt.Y = Convert.ToDouble(s.Replace("Y", "").Replace(".", ",")) / 1000;
+                                curPt.Y = Convert.ToDouble(s.Replace("Y", "").Replace(",", "."), CultureInfo.InvariantCulture) / 1000;
                             else if (s.Contains("Z"))
-                                curPt.Z = Convert.ToDouble(s.Replace("Z", "").Replace(".", ",")) / 1000;
+                                curPt.Z = Convert.ToDouble(s.Replace("Z", "").Replace(",", "."), CultureInfo.InvariantCulture) / 1000;
                             else if (s.Contains("U"))
-                                normal.X = Convert.ToDouble(s.Replace("U", "").Replace(".", ","));
+                                normal.X = Convert.ToDouble(s.Replace("U", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (s.Contains("V"))
-                                normal.Y = Convert.ToDouble(s.Replace("V", "").Replace(".", ","));
+                                normal.Y = Convert.ToDouble(s.Replace("V", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (s.Contains("W"))
-                                normal.Z = Convert.ToDouble(s.Replace("W", "").Replace(".", ","));
+                                normal.Z = Convert.ToDouble(s.Replace("W", "").Replace(",", "."), CultureInfo.InvariantCulture);
                         }
                         curve.last = curPt;
                         curve.normal = normal;
@@ -235,7 +236,8 @@ namespace Tornevan.AddIn.SW
             Vector3D v_start = new Vector3D(start_pt.X - center.X, start_pt.Y - center.Y, start_pt.Z - center.Z);
             Vector3D v_end = new Vector3D(end_pt.X - center.X, end_pt.Y - center.Y, end_pt.Z - center.Z);
             // This is the unsigned angle between the start and end radii, from 0 to pi. It cannot
-            // tell which way round the arc goes, so the plane code below fixes the rotation axis.
+            // tell which way round the arc goes, so the plane code below fixes the rotation axis
+            // and the sweep is turned that way round after it.
             double angle = Math.Acos(Vector3D.DotProduct(v_start, v_end) / (v_start.Length * v_end.Length));
             // For E31 and E21 the angle is measured in the XY projection, so an arc that also
             // changes Z is swept in XY. Its Z is interpolated separately in the loop.
@@ -273,6 +275,12 @@ namespace Tornevan.AddIn.SW
             { 
                 angle = 180;
             }
+            // An end behind the start in the code's direction sweeps past 180 degrees, and an end
+            // that meets the start sweeps a full turn.
+            if (start_pt == end_pt)
+                angle = 360;
+            else if (Vector3D.DotProduct(Vector3D.CrossProduct(v_start, v_end), rotation_vector) < 0)
+                angle = 360 - angle;
 
             List<Point3D> arc_pts = new List<Point3D>();
             arc_pts.Add(start_pt);

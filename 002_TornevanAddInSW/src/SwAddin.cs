@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using System.Reflection;
@@ -295,7 +296,7 @@ namespace Tornevan.AddIn.SW
 
 
             int cmdGroupErr = 0;
-            bool ignorePreviousVersion = true;
+            bool ignorePreviousVersion = false;
             object tabObj;
             // Reads the item IDs saved for this group in an earlier session. CompareIDs checks
             // them against the current item list.
@@ -304,7 +305,7 @@ namespace Tornevan.AddIn.SW
 
             if(res)
             {
-                if (CompareIDs((int[])tabObj, registryIDs))
+                if (!CompareIDs((int[])tabObj, registryIDs))
                     ignorePreviousVersion = true;
             }
 
@@ -341,7 +342,7 @@ namespace Tornevan.AddIn.SW
 
                 cmdTab = iCmdMgr.GetCommandTab((int)type, Title);
 
-                if (cmdTab != null & !res | ignorePreviousVersion)// if tabs exist, but we have ignored the registry info (or changed command group ID), re-create the tabs. Otherwise the ribbon will be messed up.
+                if (cmdTab != null & (!res | ignorePreviousVersion))// if tabs exist, but we have ignored the registry info (or changed command group ID), re-create the tabs. Otherwise the ribbon will be messed up.
                 {
                     bool success = iCmdMgr.RemoveCommandTab(cmdTab);
                     cmdTab = null;
@@ -512,7 +513,7 @@ namespace Tornevan.AddIn.SW
                 {
                     // The converted text is written beside the source. For example, part.h becomes
                     // part_converted.txt, and that file is what CreateToolPath reads.
-                    convertedPath = currentPath.Replace(".h", "_converted.txt");
+                    convertedPath = Path.ChangeExtension(currentPath, null) + "_converted.txt";
                     // When the converter returns false, result stays empty and the import ends
                     // below without creating a toolpath.
                     if (translator.iTNCConverter(this, currentPath, convertedPath))
@@ -520,13 +521,13 @@ namespace Tornevan.AddIn.SW
                 }
                 else if (extension.Equals(".pof"))
                 {
-                    convertedPath = currentPath.Replace(".pof", "_converted.txt");
-                    translator.Hypermill18Converter(this, currentPath, convertedPath);
-                    result = Application.GetCurrentAssemblyDocument().CreateToolPath(convertedPath,isLicensed);                               
+                    convertedPath = Path.ChangeExtension(currentPath, null) + "_converted.txt";
+                    if (translator.Hypermill18Converter(this, currentPath, convertedPath))
+                        result = Application.GetCurrentAssemblyDocument().CreateToolPath(convertedPath,isLicensed);                               
                 }
                 else if (extension.Equals(".nc"))
                 {
-                    convertedPath = currentPath.Replace(".nc", "_converted.txt");
+                    convertedPath = Path.ChangeExtension(currentPath, null) + "_converted.txt";
                     if (translator.FanucConverter(this, currentPath, convertedPath))
                         result = Application.GetCurrentAssemblyDocument().CreateToolPath(convertedPath, isLicensed);
                 }
@@ -601,7 +602,7 @@ namespace Tornevan.AddIn.SW
                 // Replaces the shared list outright, so unchecked paths drop out of the active
                 // set.
                 OpenGlDocumentHandler.active_objectIds = objectIds;
-                OpenGlDocumentHandler.precision = Convert.ToDouble(settingWin.tbPrecision.Text.Replace(".", ","));
+                OpenGlDocumentHandler.precision = Convert.ToDouble(settingWin.tbPrecision.Text.Replace(",", "."), CultureInfo.InvariantCulture);
             }
          
         }        

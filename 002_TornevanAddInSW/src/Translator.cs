@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -86,10 +87,9 @@ namespace Tornevan.AddIn.SW
 
             try
             {
-                StreamWriter sw2 = new StreamWriter(fileName_converted);
-                StreamReader sr2 = new StreamReader(fileName);
+                using StreamWriter sw2 = new StreamWriter(fileName_converted);
+                using StreamReader sr2 = new StreamReader(fileName);
 
-                sr2 = new StreamReader(fileName);
                 line2 = sr2.ReadLine();            
                 while (line2 != null)
                 {
@@ -222,7 +222,7 @@ namespace Tornevan.AddIn.SW
                             if (is3DMode)
                                 commandSave = "E01\t" + commandSave;
                             else if (is5DMode && !isIn5DMode)
-                                commandSave = "E51\t" + commandSave + "\tU+0\tV+0\tW+1" + "\t" + sF;                                                 
+                                commandSave = "E51\t" + sX + "\t" + sY + "\t" + sZ + "\tU+0\tV+0\tW+1" + "\t" + sF;                                                 
                             sw2.WriteLine(commandSave);
                         }
                         code_lines++;                        
@@ -242,9 +242,9 @@ namespace Tornevan.AddIn.SW
                         }
                         // The current position is saved before CC overwrites sX, sY and sZ with
                         // the centre. This saved point is the arc's start point.
-                        double xStart = Convert.ToDouble(sX.Replace("X", "").Replace(".", ","));
-                        double yStart = Convert.ToDouble(sY.Replace("Y", "").Replace(".", ","));
-                        double zStart = Convert.ToDouble(sZ.Replace("Z", "").Replace(".", ","));
+                        double xStart = Convert.ToDouble(sX.Replace("X", "").Replace(",", "."), CultureInfo.InvariantCulture);
+                        double yStart = Convert.ToDouble(sY.Replace("Y", "").Replace(",", "."), CultureInfo.InvariantCulture);
+                        double zStart = Convert.ToDouble(sZ.Replace("Z", "").Replace(",", "."), CultureInfo.InvariantCulture);
 
                         int n = units2.Length;
                         if (units2[2].Contains("X"))
@@ -284,9 +284,9 @@ namespace Tornevan.AddIn.SW
                                 sF = param.Replace("F", "F+");
 
 
-                            x = Convert.ToDouble(sX.Replace("X", "").Replace(".", ","));
-                            y = Convert.ToDouble(sY.Replace("Y", "").Replace(".", ","));
-                            z = Convert.ToDouble(sZ.Replace("Z", "").Replace(".", ","));
+                            x = Convert.ToDouble(sX.Replace("X", "").Replace(",", "."), CultureInfo.InvariantCulture);
+                            y = Convert.ToDouble(sY.Replace("Y", "").Replace(",", "."), CultureInfo.InvariantCulture);
+                            z = Convert.ToDouble(sZ.Replace("Z", "").Replace(",", "."), CultureInfo.InvariantCulture);
 
                             // sX, sY and sZ now hold the CC centre. Any axis that CC did not give
                             // keeps the current tool position as its centre value.
@@ -312,17 +312,17 @@ namespace Tornevan.AddIn.SW
                                     command = command + units3[2] + "\t" + units3[3] + "\t" + "Z" + zCenter.ToString().Replace(",", ".") + "\t";                                                                        
                                     command = command + "I" + xCenter.ToString().Replace(",", ".") + "\t" + "J" + yCenter.ToString().Replace(",", ".") + "\t" + "K" + zCenter.ToString().Replace(",", ".") + "\t" + sF;
 
-                                    x = Convert.ToDouble(units3[2].Replace("X", "").Replace(".", ","));
-                                    y = Convert.ToDouble(units3[3].Replace("Y", "").Replace(".", ","));
+                                    x = Convert.ToDouble(units3[2].Replace("X", "").Replace(",", "."), CultureInfo.InvariantCulture);
+                                    y = Convert.ToDouble(units3[3].Replace("Y", "").Replace(",", "."), CultureInfo.InvariantCulture);
                                     z = zStart;
                                     
                                     sX = units3[2];
                                     sY = units3[3];
                                     sZ = "Z" + z.ToString().Replace(",", ".");
 
-                                    xStart = Convert.ToDouble(sX.Replace("X", "").Replace(".", ","));
-                                    yStart = Convert.ToDouble(sY.Replace("Y", "").Replace(".", ","));
-                                    zStart = Convert.ToDouble(sZ.Replace("Z", "").Replace(".", ","));
+                                    xStart = Convert.ToDouble(sX.Replace("X", "").Replace(",", "."), CultureInfo.InvariantCulture);
+                                    yStart = Convert.ToDouble(sY.Replace("Y", "").Replace(",", "."), CultureInfo.InvariantCulture);
+                                    zStart = Convert.ToDouble(sZ.Replace("Z", "").Replace(",", "."), CultureInfo.InvariantCulture);
                                 }
 
                                 // If the block lacks X and Y in tokens 2 and 3, command is still
@@ -337,7 +337,7 @@ namespace Tornevan.AddIn.SW
                             // The sweep is split into pieces of at most 180 degrees. For IPA+450
                             // this gives val = 2.5 and partCount = 3, with pieces of 180, 180 and
                             // 90. An angle of 0 gives no pieces and writes nothing.
-                            double angle = Convert.ToDouble(units3[2].Replace("IPA", "").Replace(".", ","));
+                            double angle = Convert.ToDouble(units3[2].Replace("IPA", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             double val = angle / 180;                            
                             int partCount = (int)Math.Ceiling(Math.Abs(val));
                             double start_Z = zCenter;
@@ -351,7 +351,7 @@ namespace Tornevan.AddIn.SW
                             if (myRegex.IsMatch(units3[3]))
                             {
                                 hasDZ_total = true;
-                                dZ_total = Convert.ToDouble(units3[3].Replace("IZ", "").Replace(".", ","));
+                                dZ_total = Convert.ToDouble(units3[3].Replace("IZ", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             }
 
                             for (int i = 0; i < partCount; i++)
@@ -383,10 +383,10 @@ namespace Tornevan.AddIn.SW
                                     myRegex = new System.Text.RegularExpressions.Regex(@"^Z[\-+0-9]*(?:\.[0-9]*)?$");
                                     if (myRegex.IsMatch(units3[3]))
                                     {                                        
-                                        zStart = Convert.ToDouble(units3[3].Replace("Z", "").Replace(".", ","));
-                                        double dZ = (zStart - zCenter) * 180 / angle;
-                                        if (angle - 180 * i < 180)
-                                            dZ = (zStart - zCenter) * (angle - 180 * i) / angle;
+                                        zStart = Convert.ToDouble(units3[3].Replace("Z", "").Replace(",", "."), CultureInfo.InvariantCulture);
+                                        double dZ = (zStart - zCenter) * 180 / Math.Abs(angle);
+                                        if (Math.Abs(angle) - 180 * i < 180)
+                                            dZ = (zStart - zCenter) * (Math.Abs(angle) - 180 * i) / Math.Abs(angle);
                                         start_Z += dZ;
                                         
                                         z = (z + start_Z) / 2;
@@ -549,10 +549,10 @@ namespace Tornevan.AddIn.SW
        
         /// <summary>
         /// Converts a hyperMILL-style program. Token 1 holds the command word, and each coordinate
-        /// is written as letter[/value]. Any exception is only written to the console, and nothing
-        /// is returned.
+        /// is written as letter[/value]. It returns false if anything throws; the exception is
+        /// written to the console.
         /// </summary>
-        public void Hypermill18Converter(SwAddin swAddin, string fileName, string fileName_converted)
+        public bool Hypermill18Converter(SwAddin swAddin, string fileName, string fileName_converted)
         {
             double _start_X = swAddin._start_X;
             double _start_Y = swAddin._start_Y;
@@ -582,8 +582,8 @@ namespace Tornevan.AddIn.SW
             try
             {
                 string line;
-                StreamWriter sw = new StreamWriter(fileName_converted);
-                StreamReader sr = new StreamReader(fileName);
+                using StreamWriter sw = new StreamWriter(fileName_converted);
+                using StreamReader sr = new StreamReader(fileName);
                 line = sr.ReadLine();
                 while (line != null)
                 {
@@ -624,17 +624,17 @@ namespace Tornevan.AddIn.SW
                         foreach (string str in units2)
                         {
                             if (str.Contains("x[/"))
-                                x = Convert.ToDouble(str.Replace("x[/", "").Replace("]", "").Replace(".", ","));
+                                x = Convert.ToDouble(str.Replace("x[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("y[/"))
-                                y = Convert.ToDouble(str.Replace("y[/", "").Replace("]", "").Replace(".", ","));
+                                y = Convert.ToDouble(str.Replace("y[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("z[/"))
-                                z = Convert.ToDouble(str.Replace("z[/", "").Replace("]", "").Replace(".", ","));
+                                z = Convert.ToDouble(str.Replace("z[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("u[/"))
-                                tdmd = Convert.ToDouble(str.Replace("u[/", "").Replace("]", "").Replace(".", ","));
+                                tdmd = Convert.ToDouble(str.Replace("u[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("v[/"))
-                                topd = Convert.ToDouble(str.Replace("v[/", "").Replace("]", "").Replace(".", ","));
+                                topd = Convert.ToDouble(str.Replace("v[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("w[/"))
-                                tsmd = Convert.ToDouble(str.Replace("w[/", "").Replace("]", "").Replace(".", ","));
+                                tsmd = Convert.ToDouble(str.Replace("w[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                         }
                         sX = "X" + x.ToString().Replace(",", ".");
                         sY = "Y" + y.ToString().Replace(",", ".");
@@ -683,17 +683,17 @@ namespace Tornevan.AddIn.SW
                         foreach (string str in units2)
                         {
                             if (str.Contains("x[/"))
-                                x = Convert.ToDouble(str.Replace("x[/", "").Replace("]", "").Replace(".", ","));
+                                x = Convert.ToDouble(str.Replace("x[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("y[/"))
-                                y = Convert.ToDouble(str.Replace("y[/", "").Replace("]", "").Replace(".", ","));
+                                y = Convert.ToDouble(str.Replace("y[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("z[/"))
-                                z = Convert.ToDouble(str.Replace("z[/", "").Replace("]", "").Replace(".", ","));
+                                z = Convert.ToDouble(str.Replace("z[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("u[/"))
-                                tdmd = Convert.ToDouble(str.Replace("u[/", "").Replace("]", "").Replace(".", ","));
+                                tdmd = Convert.ToDouble(str.Replace("u[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("v[/"))
-                                topd = Convert.ToDouble(str.Replace("v[/", "").Replace("]", "").Replace(".", ","));
+                                topd = Convert.ToDouble(str.Replace("v[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("w[/"))
-                                tsmd = Convert.ToDouble(str.Replace("w[/", "").Replace("]", "").Replace(".", ","));
+                                tsmd = Convert.ToDouble(str.Replace("w[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                         }
                         sX = "X" + x.ToString().Replace(",", ".");
                         sY = "Y" + y.ToString().Replace(",", ".");
@@ -731,8 +731,8 @@ namespace Tornevan.AddIn.SW
                                 string[] word = str.Replace("x[/", "").Replace("]", "").Split(delimiter);
                                 if (word.Length == 2)
                                 {
-                                    x = Convert.ToDouble(word[0].Replace(".", ","));
-                                    xStart = Convert.ToDouble(word[1].Replace(".", ","));
+                                    x = Convert.ToDouble(word[0].Replace(",", "."), CultureInfo.InvariantCulture);
+                                    xStart = Convert.ToDouble(word[1].Replace(",", "."), CultureInfo.InvariantCulture);
                                 }
                                 else
                                   Console.WriteLine("");
@@ -742,8 +742,8 @@ namespace Tornevan.AddIn.SW
                                 string[] word = str.Replace("y[/", "").Replace("]", "").Split(delimiter);
                                 if (word.Length == 2)
                                 {
-                                    y = Convert.ToDouble(word[0].Replace(".", ","));
-                                    yStart = Convert.ToDouble(word[1].Replace(".", ","));
+                                    y = Convert.ToDouble(word[0].Replace(",", "."), CultureInfo.InvariantCulture);
+                                    yStart = Convert.ToDouble(word[1].Replace(",", "."), CultureInfo.InvariantCulture);
                                 }
                                 else
                                     Console.WriteLine("");
@@ -753,8 +753,8 @@ namespace Tornevan.AddIn.SW
                                 string[] word = str.Replace("z[/", "").Replace("]", "").Split(delimiter);
                                 if (word.Length == 2)
                                 {
-                                    z = Convert.ToDouble(word[0].Replace(".", ","));
-                                    zStart = Convert.ToDouble(word[1].Replace(".", ","));
+                                    z = Convert.ToDouble(word[0].Replace(",", "."), CultureInfo.InvariantCulture);
+                                    zStart = Convert.ToDouble(word[1].Replace(",", "."), CultureInfo.InvariantCulture);
                                 }
                                 else
                                     Console.WriteLine("");
@@ -801,6 +801,7 @@ namespace Tornevan.AddIn.SW
             catch (Exception e)
             {               
                 Console.WriteLine("Exception: " + e.Message);
+                return false;
             }
             finally
             {
@@ -809,6 +810,7 @@ namespace Tornevan.AddIn.SW
                 swAddin._start_Z = _start_Z;
                 Console.WriteLine("Executing finally block.");
             }
+            return true;
         }
 
         /// <summary>
@@ -850,8 +852,8 @@ namespace Tornevan.AddIn.SW
 
             try
             {
-                StreamWriter sw = new StreamWriter(fileName_converted);
-                StreamReader sr = new StreamReader(fileName);               
+                using StreamWriter sw = new StreamWriter(fileName_converted);
+                using StreamReader sr = new StreamReader(fileName);               
                 string prog = sr.ReadToEnd();
                 foreach (string line in prog.Replace("\r", "").Split('\n'))
                 {
@@ -931,17 +933,17 @@ namespace Tornevan.AddIn.SW
                             if (str.Contains("X"))
                             {
                                 sX = str;
-                                x = Convert.ToDouble(sX.Replace("X", "").Replace(".", ","));
+                                x = Convert.ToDouble(sX.Replace("X", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             }
                             else if (str.Contains("Y"))
                             {
                                 sY = str;
-                                y = Convert.ToDouble(sY.Replace("Y", "").Replace(".", ","));
+                                y = Convert.ToDouble(sY.Replace("Y", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             }
                             else if (str.Contains("Z"))
                             {
                                 sZ = str;
-                                z = Convert.ToDouble(sZ.Replace("Z", "").Replace(".", ","));
+                                z = Convert.ToDouble(sZ.Replace("Z", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             }
                             else if (str.Contains("I"))
                                 sI = str.Replace("I", "U");
@@ -971,19 +973,19 @@ namespace Tornevan.AddIn.SW
                             if (str.Contains("X"))
                             {
                                 sX = str;
-                                x = Convert.ToDouble(sX.Replace("X", "").Replace(".", ","));
+                                x = Convert.ToDouble(sX.Replace("X", "").Replace(",", "."), CultureInfo.InvariantCulture);
                                 canContinue = true;
                             }
                             else if (str.Contains("Y"))
                             {
                                 sY = str;
-                                y = Convert.ToDouble(sY.Replace("Y", "").Replace(".", ","));
+                                y = Convert.ToDouble(sY.Replace("Y", "").Replace(",", "."), CultureInfo.InvariantCulture);
                                 canContinue = true;
                             }
                             else if (str.Contains("Z"))
                             {
                                 sZ = str;
-                                z = Convert.ToDouble(sZ.Replace("Z", "").Replace(".", ","));
+                                z = Convert.ToDouble(sZ.Replace("Z", "").Replace(",", "."), CultureInfo.InvariantCulture);
                                 canContinue = true;
                             }
                             else if (str.Contains("I"))
@@ -1024,17 +1026,17 @@ namespace Tornevan.AddIn.SW
                             if (str.Contains("X"))
                             {
                                 sX = str;                               
-                                x = Convert.ToDouble(sX.Replace("X", "").Replace(".", ","));
+                                x = Convert.ToDouble(sX.Replace("X", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             }
                             else if (str.Contains("Y"))
                             {
                                 sY = str;                               
-                                y = Convert.ToDouble(sY.Replace("Y", "").Replace(".", ","));
+                                y = Convert.ToDouble(sY.Replace("Y", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             }
                             else if (str.Contains("Z"))
                             {
                                 sZ = str;                               
-                                z = Convert.ToDouble(sZ.Replace("Z", "").Replace(".", ","));
+                                z = Convert.ToDouble(sZ.Replace("Z", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             }
                             else if (str.Contains("I"))
                                 sI = str.Replace("I", "U");
@@ -1091,34 +1093,34 @@ namespace Tornevan.AddIn.SW
                             if (str.Contains("X"))
                             {
                                 sX = str;                                
-                                x = Convert.ToDouble(sX.Replace("X", "").Replace(".", ","));
+                                x = Convert.ToDouble(sX.Replace("X", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             }
                             else if (str.Contains("Y"))
                             {
                                 sY = str;                                
-                                y = Convert.ToDouble(sY.Replace("Y", "").Replace(".", ","));
+                                y = Convert.ToDouble(sY.Replace("Y", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             }
                             else if (str.Contains("Z"))
                             {
                                 sZ = str;                                
-                                z = Convert.ToDouble(sZ.Replace("Z", "").Replace(".", ","));
+                                z = Convert.ToDouble(sZ.Replace("Z", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             }
                             else if (str.Contains("I"))
                             {
                                 sI = str;
-                                I += Convert.ToDouble(sI.Replace("I", "").Replace(".", ","));
+                                I += Convert.ToDouble(sI.Replace("I", "").Replace(",", "."), CultureInfo.InvariantCulture);
                                 sI = "I" + I.ToString().Replace(",", ".");
                             }
                             else if (str.Contains("J"))
                             {
                                 sJ = str;
-                                J += Convert.ToDouble(sJ.Replace("J", "").Replace(".", ","));
+                                J += Convert.ToDouble(sJ.Replace("J", "").Replace(",", "."), CultureInfo.InvariantCulture);
                                 sJ = "J" + J.ToString().Replace(",", ".");
                             }
                             else if (str.Contains("K"))
                             {
                                 sK = str;
-                                K += Convert.ToDouble(sK.Replace("K", "").Replace(".", ","));
+                                K += Convert.ToDouble(sK.Replace("K", "").Replace(",", "."), CultureInfo.InvariantCulture);
                                 sK = "K" + K.ToString().Replace(",", ".");
                             }
                             else if (str.Contains("F"))
