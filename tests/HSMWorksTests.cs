@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using SolidWorks.Interop.sldworks;
 using Tornevan.AddIn;
 using Xunit;
@@ -53,6 +55,17 @@ namespace Tornevan.Tests
             Assert.Equal(1u, SetToolpath("E00\tX1\tY1\tZ1", out id));
             Assert.Equal(0u, id);
             Assert.Equal((int)HSMWorks.TrialPathCount, hsm.GetJobChildObjectIds(doc, "Job1", true).Count);
+        }
+
+        [Fact]
+        public void DocumentCallsGiveBackTheReferenceTheyTake()
+        {
+            IntPtr unknown = Marshal.GetIUnknownForObject(doc);
+            hsm.UpdateOperationManager(doc);
+            hsm.RegenerateAll(doc, true);
+            hsm.CheckToolPath(doc);
+
+            Assert.Equal(0, Marshal.Release(unknown));
         }
 
         [Fact]

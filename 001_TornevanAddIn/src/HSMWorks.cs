@@ -19,6 +19,7 @@ namespace Tornevan.AddIn
             IUnknown* document = (IUnknown*)docHandle.ToPointer();
 
             Module1.HSMWorks_updateOperationManager(document);
+            Marshal.Release(docHandle);
         }
 
         public unsafe static IUnknown* document;
@@ -35,6 +36,8 @@ namespace Tornevan.AddIn
             // Tasks are checked only after regeneration has been requested, reusing the same
             // document pointer.
             result = Module1.HSMWorks_checkTasks(document);
+            // Drops the reference GetIUnknownForObject added, once both calls are done with it.
+            Marshal.Release(docHandle);
         }
 
         public static string toolFilePath;
@@ -44,6 +47,7 @@ namespace Tornevan.AddIn
             IUnknown* document = (IUnknown*)docHandle.ToPointer();
 
             uint result = Module1.HSMWorks_checkAllToolpath(document);
+            Marshal.Release(docHandle);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
