@@ -53,6 +53,7 @@ namespace Tornevan.Tests
 
                 session.Click(new[] { "Tornevan", "Import" }, Import("sample.txt"), Ui.Click("OK"));
                 session.Click(new[] { "Tornevan", "Import" }, Import("sample.txt"), Ui.Click("OK"));
+                session.Click(new[] { "Tornevan", "Import" }, Import("sample.txt"), Ui.Click("OK"));
                 session.Click(Setting, form =>
                 {
                     Setting setting = (Setting)form;
@@ -64,6 +65,7 @@ namespace Tornevan.Tests
                     combos[0].SelectedItem = "Hypermill18(*.pof)";
                     combos[1].SelectedItem = "5D";
                     setting.lvPathsToShow.Items[0].Checked = false;
+                    setting.lvPathsToShow.Items[1].Checked = false;
                     Ui.Click("OK")(form);
                 });
 
@@ -71,7 +73,10 @@ namespace Tornevan.Tests
                 Assert.Equal((int)TranslatorType.Hypermill18, session.AddIn.translator_type);
                 Assert.Equal("5D", session.AddIn.axis_type);
                 Assert.Equal(0.01, OpenGlDocumentHandler.precision);
-                Assert.Equal(new[] { 3 }, OpenGlDocumentHandler.active_objectIds);
+                Assert.Equal(new[] { 4 }, OpenGlDocumentHandler.active_objectIds);
+                int rows = 0;
+                session.Click(Setting, form => { rows = ((Setting)form).lvPathsToShow.Items.Count; Ui.Click("Cancel")(form); });
+                Assert.Equal(1, rows);
             });
         }
 

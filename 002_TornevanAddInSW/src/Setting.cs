@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Tornevan.AddIn.SW
@@ -83,7 +84,7 @@ namespace Tornevan.AddIn.SW
         /// </summary>
         public void DeleteInactivePaths()
         {
-            foreach (ListViewItem item in lvPathsToShow.Items)
+            foreach (ListViewItem item in lvPathsToShow.Items.Cast<ListViewItem>().ToList())
                 if (!item.Checked)
                     lvPathsToShow.Items.Remove(item);
         }
