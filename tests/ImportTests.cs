@@ -70,10 +70,11 @@ namespace Tornevan.Tests
         [Fact]
         public void ProgramInAFolderNamedLikeItsExtensionImportsAgain()
         {
-            string folder = Path.Combine(Path.GetDirectoryName(Data.Copy("sample.nc")), "job.nc");
+            string copy = Data.Copy("sample.nc");
+            string folder = Path.Combine(Path.GetDirectoryName(copy), "job.nc");
             Directory.CreateDirectory(folder);
             string program = Path.Combine(folder, "sample.nc");
-            File.Move(Path.Combine(folder, "..", "sample.nc"), program);
+            File.Move(copy, program);
             string[] converted;
 
             Assert.Equal("Succeeded to generated the toolpath", Import(program, "3D", out converted).Last());
