@@ -80,11 +80,11 @@ namespace Tornevan.AddIn.SW
 
         private void RenderTriangleStrip(double[][] vertices, System.Drawing.Color color)
         {
-            OpenGL.glDisable(2896U);
-            OpenGL.glEnable(3042U);
-            OpenGL.glBlendFunc(770U, 771U);
-            OpenGL.glBegin(5U);
-            OpenGL.glColor4f((float)color.R / (float)byte.MaxValue, (float)color.G / (float)byte.MaxValue, (float)color.B / (float)byte.MaxValue, (float)color.A / (float)byte.MaxValue);
+            OpenGL.glDisable(OpenGL.GL_LIGHTING);
+            OpenGL.glEnable(OpenGL.GL_BLEND);
+            OpenGL.glBlendFunc(OpenGL.GL_SRC_ALPHA, OpenGL.GL_ONE_MINUS_SRC_ALPHA);
+            OpenGL.glBegin(OpenGL.GL_TRIANGLE_STRIP);
+            OpenGL.glColor4f((float)color.R / byte.MaxValue, (float)color.G / byte.MaxValue, (float)color.B / byte.MaxValue, (float)color.A / byte.MaxValue);
             foreach (double[] vertex in vertices)
                 OpenGL.glVertex3d(vertex[0], vertex[1], vertex[2]);
             OpenGL.glEnd();
@@ -215,12 +215,12 @@ namespace Tornevan.AddIn.SW
         {
             List<Point3D> arc_pts = GetArcPts(start_pt, end_pt, center, plane);
 
-            OpenGL.glDisable(2896U);
-            OpenGL.glEnable(3042U);
-            OpenGL.glBlendFunc(770U, 771U);
+            OpenGL.glDisable(OpenGL.GL_LIGHTING);
+            OpenGL.glEnable(OpenGL.GL_BLEND);
+            OpenGL.glBlendFunc(OpenGL.GL_SRC_ALPHA, OpenGL.GL_ONE_MINUS_SRC_ALPHA);
             OpenGL.glLineWidth(30);
             OpenGL.glBegin(OpenGL.GL_LINES);
-            OpenGL.glColor4f((float)color.R / (float)byte.MaxValue, (float)color.G / (float)byte.MaxValue, (float)color.B / (float)byte.MaxValue, (float)color.A / (float)byte.MaxValue);
+            OpenGL.glColor4f((float)color.R / byte.MaxValue, (float)color.G / byte.MaxValue, (float)color.B / byte.MaxValue, (float)color.A / byte.MaxValue);
             // Consecutive points are emitted as separate segment pairs, so n points give n-1
             // segments.
             for (int i = 0; i < arc_pts.Count - 1; i++)
@@ -308,11 +308,11 @@ namespace Tornevan.AddIn.SW
 
         private void RenderArc(System.Drawing.Color color)
         {
-            OpenGL.glDisable(2896U);
-            OpenGL.glEnable(3042U);
-            OpenGL.glBlendFunc(770U, 771U);
-            OpenGL.glBegin(1U);
-            OpenGL.glColor4f((float)color.R / (float)byte.MaxValue, (float)color.G / (float)byte.MaxValue, (float)color.B / (float)byte.MaxValue, (float)color.A / (float)byte.MaxValue);
+            OpenGL.glDisable(OpenGL.GL_LIGHTING);
+            OpenGL.glEnable(OpenGL.GL_BLEND);
+            OpenGL.glBlendFunc(OpenGL.GL_SRC_ALPHA, OpenGL.GL_ONE_MINUS_SRC_ALPHA);
+            OpenGL.glBegin(OpenGL.GL_LINES);
+            OpenGL.glColor4f((float)color.R / byte.MaxValue, (float)color.G / byte.MaxValue, (float)color.B / byte.MaxValue, (float)color.A / byte.MaxValue);
             double z = 0;
             // Draws a fixed half circle of radius 0.03 at the origin in 0.157 steps, about 20
             // segments.
@@ -330,12 +330,12 @@ namespace Tornevan.AddIn.SW
 
         private static void RenderLine(Point3D start_pt, Point3D end_pt, System.Drawing.Color color)
         {
-            OpenGL.glDisable(2896U);
-            OpenGL.glEnable(3042U);
-            OpenGL.glBlendFunc(770U, 771U);
+            OpenGL.glDisable(OpenGL.GL_LIGHTING);
+            OpenGL.glEnable(OpenGL.GL_BLEND);
+            OpenGL.glBlendFunc(OpenGL.GL_SRC_ALPHA, OpenGL.GL_ONE_MINUS_SRC_ALPHA);
             OpenGL.glLineWidth(30);
             OpenGL.glBegin(OpenGL.GL_LINES);
-            OpenGL.glColor4f((float)color.R / (float)byte.MaxValue, (float)color.G / (float)byte.MaxValue, (float)color.B / (float)byte.MaxValue, (float)color.A / (float)byte.MaxValue);
+            OpenGL.glColor4f((float)color.R / byte.MaxValue, (float)color.G / byte.MaxValue, (float)color.B / byte.MaxValue, (float)color.A / byte.MaxValue);
             OpenGL.glVertex3d(start_pt.X, start_pt.Y, start_pt.Z);
             OpenGL.glVertex3d(end_pt.X, end_pt.Y, end_pt.Z);
             OpenGL.glEnd();
@@ -354,7 +354,7 @@ namespace Tornevan.AddIn.SW
                 double z1 = z0 - majorStep;
 
                 OpenGL.glBegin(OpenGL.GL_TRIANGLE_STRIP);
-                OpenGL.glColor4f((float)color.R / (float)byte.MaxValue, (float)color.G / (float)byte.MaxValue, (float)color.B / (float)byte.MaxValue, (float)color.A / (float)byte.MaxValue);
+                OpenGL.glColor4f((float)color.R / byte.MaxValue, (float)color.G / byte.MaxValue, (float)color.B / byte.MaxValue, (float)color.A / byte.MaxValue);
 
                 // Uses <= so the strip returns to the starting angle and closes the ring.
                 for (int j = 0; j <= numMinor; ++j)
