@@ -333,25 +333,22 @@ namespace Tornevan.AddIn.SW
             cmdGroup.Activate();
 
 
-            bool bResult;
-
-
             foreach (int type in docTypes)
             {
                 CommandTab cmdTab;
 
-                cmdTab = iCmdMgr.GetCommandTab((int)type, Title);
+                cmdTab = iCmdMgr.GetCommandTab(type, Title);
 
                 if (cmdTab != null & (!res | ignorePreviousVersion))// if tabs exist, but we have ignored the registry info (or changed command group ID), re-create the tabs. Otherwise the ribbon will be messed up.
                 {
-                    bool success = iCmdMgr.RemoveCommandTab(cmdTab);
+                    iCmdMgr.RemoveCommandTab(cmdTab);
                     cmdTab = null;
                 }
 
                 //if cmdTab is null, must be first load (possibly after reset options), add the tabs
                 if (cmdTab == null)
                 {
-                    cmdTab = iCmdMgr.AddCommandTab((int)type, Title);
+                    cmdTab = iCmdMgr.AddCommandTab(type, Title);
 
                     CommandTabBox cmdBox = cmdTab.AddCommandTabBox();
 
@@ -369,7 +366,7 @@ namespace Tornevan.AddIn.SW
                     cmdIDs[2] = cmdGroup.get_CommandID(cmdIndex2);
                     TextDisplayStyles[2] = (int)swCommandTabButtonTextDisplay_e.swCommandTabButton_TextBelow;
 
-                    bResult = cmdBox.AddCommands(cmdIDs, TextDisplayStyles);
+                    cmdBox.AddCommands(cmdIDs, TextDisplayStyles);
                 }
 
             }
@@ -669,7 +666,7 @@ namespace Tornevan.AddIn.SW
 
         public void GetJobChildIds()
         {
-            var childIds = Application.GetCurrentAssemblyDocument().GetJobChildObjectIds("AutoHSM");
+            Application.GetCurrentAssemblyDocument().GetJobChildObjectIds("AutoHSM");
         }
     }
 

@@ -108,8 +108,7 @@ namespace Tornevan.AddIn.SW
 
             HSMWorks hsm = new HSMWorks();
             uint objectId = 0;
-            uint status = 0;
-            status = hsm.SetToolpath(ModelDocument,toolPathFile, isLicensed, &objectId);           
+            uint status = hsm.SetToolpath(ModelDocument,toolPathFile, isLicensed, &objectId);           
 
             // Status uint.MaxValue means failure, 0 means success and 1 means the trial path limit
             // was hit. Any other status shows no message.
@@ -167,9 +166,7 @@ namespace Tornevan.AddIn.SW
 
             HSMWorks hsm = new HSMWorks();
 
-            IList<uint> childObjectIds = hsm.GetJobChildObjectIds(ModelDocument, jobName, excludeFolders);
-            
-            return childObjectIds;
+            return hsm.GetJobChildObjectIds(ModelDocument, jobName, excludeFolders);
         }
 
         public string GetObjectPath(int objectId)
@@ -188,8 +185,7 @@ namespace Tornevan.AddIn.SW
             if (ModelDocument != null)
             {
                 HSMWorks hsm = new HSMWorks();
-                IList<string> jobNames = hsm.GetJobNames(ModelDocument);
-                return jobNames;
+                return hsm.GetJobNames(ModelDocument);
             }
 
             return null;
@@ -295,8 +291,7 @@ namespace Tornevan.AddIn.SW
 
             // Libraries are looked up under Tornevan\CamWow in the common application data folder.
             // libDir and libName are relative to it.
-            string hsmLibFolder = System.IO.Path.Combine( new string[] { System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                                                                "Tornevan\\CamWow") });
+            string hsmLibFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Tornevan\\CamWow");
 
 
             string fullLibDir = System.IO.Path.Combine(hsmLibFolder, libDir);

@@ -32,10 +32,10 @@ namespace Tornevan.AddIn
             IntPtr docHandle = Marshal.GetIUnknownForObject(modelDoc);
             IUnknown* document = (IUnknown*)docHandle.ToPointer();
 
-            uint result = Module1.HSMWorks_regenerateAll(document, waitForTasks);
+            Module1.HSMWorks_regenerateAll(document, waitForTasks);
             // Tasks are checked only after regeneration has been requested, reusing the same
             // document pointer.
-            result = Module1.HSMWorks_checkTasks(document);
+            Module1.HSMWorks_checkTasks(document);
             // Drops the reference GetIUnknownForObject added, once both calls are done with it.
             Marshal.Release(docHandle);
         }
@@ -46,7 +46,7 @@ namespace Tornevan.AddIn
             IntPtr docHandle = Marshal.GetIUnknownForObject(modelDoc);
             IUnknown* document = (IUnknown*)docHandle.ToPointer();
 
-            uint result = Module1.HSMWorks_checkAllToolpath(document);
+            Module1.HSMWorks_checkAllToolpath(document);
             Marshal.Release(docHandle);
         }
 
@@ -68,9 +68,7 @@ namespace Tornevan.AddIn
 
         unsafe IUnknown* DocumentFromModelDoc(SolidWorks.Interop.sldworks.ModelDoc2 modelDoc)
         {
-            IntPtr docHandle = Marshal.GetIUnknownForObject(modelDoc);
-            IUnknown* document = (IUnknown*)docHandle.ToPointer();
-            return document;
+            return (IUnknown*)Marshal.GetIUnknownForObject(modelDoc).ToPointer();
         }
 
         /// <summary>
