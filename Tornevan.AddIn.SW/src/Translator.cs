@@ -565,12 +565,12 @@ namespace Tornevan.AddIn.SW
             string sZ = "Z" + swAddin._start_Z.ToString().Replace(",", ".");
             // The tool vector starts as U0 V0 W1. Because the values are kept between moves, a
             // move without u, v or w keeps the previous orientation.
-            double tdmd = 0;
-            double topd = 0;
-            double tsmd = 1;
-            string U = "U" + tdmd.ToString().Replace(",", ".");
-            string V = "V" + topd.ToString().Replace(",", ".");
-            string W = "W" + tsmd.ToString().Replace(",", ".");
+            double u = 0;
+            double v = 0;
+            double w = 1;
+            string U = "U" + u.ToString().Replace(",", ".");
+            string V = "V" + v.ToString().Replace(",", ".");
+            string W = "W" + w.ToString().Replace(",", ".");
             string sF = "F+0";
             char[] delim = { ' ', '\t' };
 
@@ -630,19 +630,19 @@ namespace Tornevan.AddIn.SW
                             else if (str.Contains("z[/"))
                                 z = Convert.ToDouble(str.Replace("z[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("u[/"))
-                                tdmd = Convert.ToDouble(str.Replace("u[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
+                                u = Convert.ToDouble(str.Replace("u[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("v[/"))
-                                topd = Convert.ToDouble(str.Replace("v[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
+                                v = Convert.ToDouble(str.Replace("v[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("w[/"))
-                                tsmd = Convert.ToDouble(str.Replace("w[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
+                                w = Convert.ToDouble(str.Replace("w[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                         }
                         sX = "X" + x.ToString().Replace(",", ".");
                         sY = "Y" + y.ToString().Replace(",", ".");
                         sZ = "Z" + z.ToString().Replace(",", ".");
 
-                        U = "U" + tdmd.ToString().Replace(",", ".");
-                        V = "V" + topd.ToString().Replace(",", ".");
-                        W = "W" + tsmd.ToString().Replace(",", ".");
+                        U = "U" + u.ToString().Replace(",", ".");
+                        V = "V" + v.ToString().Replace(",", ".");
+                        W = "W" + w.ToString().Replace(",", ".");
 
                         string commandSave = "";
                         // Before tr(5X), a rapid move is E00, and the very first one is E99. From
@@ -689,19 +689,19 @@ namespace Tornevan.AddIn.SW
                             else if (str.Contains("z[/"))
                                 z = Convert.ToDouble(str.Replace("z[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("u[/"))
-                                tdmd = Convert.ToDouble(str.Replace("u[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
+                                u = Convert.ToDouble(str.Replace("u[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("v[/"))
-                                topd = Convert.ToDouble(str.Replace("v[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
+                                v = Convert.ToDouble(str.Replace("v[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                             else if (str.Contains("w[/"))
-                                tsmd = Convert.ToDouble(str.Replace("w[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
+                                w = Convert.ToDouble(str.Replace("w[/", "").Replace("]", "").Replace(",", "."), CultureInfo.InvariantCulture);
                         }
                         sX = "X" + x.ToString().Replace(",", ".");
                         sY = "Y" + y.ToString().Replace(",", ".");
                         sZ = "Z" + z.ToString().Replace(",", ".");
 
-                        U = "U" + tdmd.ToString().Replace(",", ".");
-                        V = "V" + topd.ToString().Replace(",", ".");
-                        W = "W" + tsmd.ToString().Replace(",", ".");
+                        U = "U" + u.ToString().Replace(",", ".");
+                        V = "V" + v.ToString().Replace(",", ".");
+                        W = "W" + w.ToString().Replace(",", ".");
                                            
                         string commandSave = "";                        
                         if (isFirst5Dmove)
@@ -718,7 +718,7 @@ namespace Tornevan.AddIn.SW
                     // An axis not given keeps the current position for both values.
                     if (units[1].Contains("oA["))
                     {
-                        bool isInOffsetModel = false;                        
+                        bool isCounterClockwise = false;                        
                         string[] units2 = line.Replace(units[0], "").Split(delim);
                         double xStart = x;
                         double yStart = y;
@@ -764,9 +764,9 @@ namespace Tornevan.AddIn.SW
                                 // An o[ token that contains '+' gives E31, and anything else gives
                                 // E21. If there is no o[ token, the result is E21.
                                 if (str.Contains("+"))
-                                    isInOffsetModel = true;
+                                    isCounterClockwise = true;
                                 else
-                                    isInOffsetModel = false;
+                                    isCounterClockwise = false;
                             }                            
                         }
                         sX = "X" + x.ToString().Replace(",", ".");
@@ -775,7 +775,7 @@ namespace Tornevan.AddIn.SW
 
                         // Arcs are always written with the XY-plane codes here.
                         string commandSave = "E21\t";
-                        if (isInOffsetModel)
+                        if (isCounterClockwise)
                             commandSave = "E31\t";
                         commandSave = commandSave + sX + "\t" + sY + "\t" + sZ + "\t";
                         commandSave = commandSave + "I" + xStart.ToString().Replace(",", ".") + "\t" + "J" + yStart.ToString().Replace(",", ".") + "\t" + "K" + zStart.ToString().Replace(",", ".") + "\t" + sF;
@@ -848,7 +848,7 @@ namespace Tornevan.AddIn.SW
             // The XY plane is used until G18 or G19 is given.
             string mainPlane = "XY";
             string lastG = "";
-            int numCount = 0;
+            int toolCount = 0;
 
             try
             {
@@ -885,8 +885,8 @@ namespace Tornevan.AddIn.SW
                                 System.Text.RegularExpressions.Regex myRegex = new System.Text.RegularExpressions.Regex(@"^[0-9]*$");
                                 if (myRegex.IsMatch(units[1].Replace("T", "")))
                                 {                                    
-                                    numCount++;
-                                    if (numCount > 1)
+                                    toolCount++;
+                                    if (toolCount > 1)
                                     {
                                         MessageBox.Show("Found more than 1 tool number", "Tornevan", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                         break;
